@@ -73,11 +73,6 @@ namespace UnityEngine
 
         public GameObject gameObject { get; internal set; }
 
-        public Transform transform
-        {
-            get { return gameObject.transform; }
-        }
-
         public T GetComponent<T>() where T : class
         {
             return gameObject.GetComponent<T>();
@@ -122,11 +117,7 @@ namespace UnityEngine
         public Vector2 sizeDelta;
     }
 
-    public class Behaviour : Component
-    {
-    }
-
-    public class MonoBehaviour : Behaviour
+    public class MonoBehaviour : Component
     {
         internal bool isStarted;
 

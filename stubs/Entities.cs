@@ -10,10 +10,7 @@ namespace Unity.Collections
 {
     public enum Allocator
     {
-        Invalid,
-        None,
         Temp,
-        TempJob,
         Persistent
     }
 
@@ -227,8 +224,6 @@ namespace UnityEngine.Rendering
     public enum ShadowCastingMode
     {
         Off,
-        On,
-        TwoSidedOrDefault,
-        ShadowsOnly
+        On
     }
 }
