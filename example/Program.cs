@@ -69,22 +69,37 @@ namespace OpenWorldExplorer.Example
                 Console.WriteLine("  HUD " + text.gameObject.name + ": " + text.text.Replace("\n", " | "));
             }
 
+            Console.WriteLine("  Entities by tile: " + string.Join(", ", EntitiesByTile()
+                .OrderBy(tile => tile.Key, StringComparer.Ordinal).Select(tile => "(" + tile.Key + "): " + tile.Count())));
+            Console.WriteLine("  Minimap root at (" + Format(Scenes.game.minimapRoot.anchoredPosition) +
+                              "), tiles at (" + string.Join(") (", MinimapTiles()) + ")");
+        }
+
+        /// <summary>
+        /// The entities of World.Active by their tile, as "u,v".
+        /// </summary>
+        public static ILookup<string, Entity> EntitiesByTile()
+        {
             EntityManager manager = World.Active.EntityManager;
             NativeArray<Entity> entities = manager.GetAllEntities(Allocator.Temp);
-            List<string> tiles = Enumerable.Range(0, entities.Length)
-                .Select(i => manager.GetSharedComponentData<LocationPositionComponent>(entities[i]))
-                .GroupBy(tile => "(" + tile.u + "," + tile.v + ")")
-                .OrderBy(group => group.Key, StringComparer.Ordinal)
-                .Select(group => group.Key + ": " + group.Count()).ToList();
+            Entity[] all = Enumerable.Range(0, entities.Length).Select(i => entities[i]).ToArray();
             entities.Dispose();
-            Console.WriteLine("  Entities by tile: " + string.Join(", ", tiles));
+            return all.ToLookup(entity =>
+            {
+                LocationPositionComponent tile = manager.GetSharedComponentData<LocationPositionComponent>(entity);
+                return tile.u + "," + tile.v;
+            });
+        }
 
+        /// <summary>
+        /// The minimap tiles' positions, as "x,y", by x, then y.
+        /// </summary>
+        public static string[] MinimapTiles()
+        {
             Transform minimapRoot = Scenes.game.minimapRoot;
-            IEnumerable<string> minimapTiles = Enumerable.Range(0, minimapRoot.childCount)
+            return Enumerable.Range(0, minimapRoot.childCount)
                 .Select(i => ((RectTransform)minimapRoot.GetChild(i)).anchoredPosition)
-                .OrderBy(tile => tile.x).ThenBy(tile => tile.y).Select(Format);
-            Console.WriteLine("  Minimap root at " + Format(Scenes.game.minimapRoot.anchoredPosition) +
-                              ", tiles at " + string.Join(" ", minimapTiles));
+                .OrderBy(tile => tile.x).ThenBy(tile => tile.y).Select(Format).ToArray();
         }
 
         private static bool IsPosition(string arg)
@@ -106,8 +121,8 @@ namespace OpenWorldExplorer.Example
 
         private static string Format(Vector2 value)
         {
-            return "(" + value.x.ToString("0.#;-0.#;0", CultureInfo.InvariantCulture) + "," +
-                   value.y.ToString("0.#;-0.#;0", CultureInfo.InvariantCulture) + ")";
+            return value.x.ToString("0.#;-0.#;0", CultureInfo.InvariantCulture) + "," +
+                   value.y.ToString("0.#;-0.#;0", CultureInfo.InvariantCulture);
         }
     }
 }

@@ -66,14 +66,14 @@ namespace OpenWorldExplorer.Tests
             TestWorld.StartGame(TestWorld.sampleRoot);
 
             Assert.Equal(startBlock, TestWorld.Tiles());
-            Assert.Equal(6, TestWorld.EntitiesByTile().Sum(tile => tile.Count()));
+            Assert.Equal(6, Program.EntitiesByTile().Sum(tile => tile.Count()));
             Assert.Equal("world", NavMesh.addedData.Skip(navmeshes).Single().name);
             Assert.Equal("Total loaded bundles: 5\nminimap/blank: 4\nmesh/cube: 6\nmaterial/stone: 6\n" +
                          "texture/stone: 6\nshader/standard: 6", TestWorld.Hud("assetbundles_content"));
 
             // Tile (1,0): its root transform moves it by 64 along x; the item is at (8, 1, -8), scale 2.
             EntityManager manager = World.Active.EntityManager;
-            Entity block = TestWorld.EntitiesByTile()["1,0"].Single();
+            Entity block = Program.EntitiesByTile()["1,0"].Single();
             Translation translation = manager.GetComponentData<Translation>(block);
             Assert.Equal(new[] { 72.0f, 1.0f, -8.0f }, new[] { translation.Value.x, translation.Value.y, translation.Value.z });
             Assert.Equal(2.0f, manager.GetComponentData<Scale>(block).Value);
@@ -86,7 +86,7 @@ namespace OpenWorldExplorer.Tests
             TestWorld.MovePlayer(128.0f, 0.0f);
 
             Assert.Equal(new[] { "1,0", "1,1", "2,0", "2,1", "3,0", "3,1" }, TestWorld.Tiles());
-            Assert.Equal(new[] { "64,0", "64,64", "128,0", "128,64", "192,0", "192,64" }, MinimapTiles());
+            Assert.Equal(new[] { "64,0", "64,64", "128,0", "128,64", "192,0", "192,64" }, Program.MinimapTiles());
             Assert.Equal("Total loaded bundles: 5\nminimap/blank: 6\nmesh/cube: 9\nmaterial/stone: 9\n" +
                          "texture/stone: 9\nshader/standard: 9", TestWorld.Hud("assetbundles_content"));
         }
@@ -120,7 +120,7 @@ namespace OpenWorldExplorer.Tests
             UIMinimapController.AddLocationMinimap(tile.sprite, 0, 0);
             TestWorld.MovePlayer(10.0f, 20.0f);
 
-            Assert.Equal(new[] { "0,0", "0,64", "64,0", "64,64" }, MinimapTiles());
+            Assert.Equal(new[] { "0,0", "0,64", "64,0", "64,64" }, Program.MinimapTiles());
             Assert.Equal(64, tile.sprite.texture.width);
             Assert.Equal(0.8f, tile.color.a);
             Vector2 root = Scenes.game.minimapRoot.anchoredPosition;
@@ -186,15 +186,6 @@ namespace OpenWorldExplorer.Tests
 
             Assert.Equal(startBlock, TestWorld.Tiles());
             Assert.Contains("mesh/cube: 6", TestWorld.Hud("assetbundles_content"));
-        }
-
-        private static string[] MinimapTiles()
-        {
-            Transform root = Scenes.game.minimapRoot;
-            return Enumerable.Range(0, root.childCount)
-                .Select(i => ((RectTransform)root.GetChild(i)).anchoredPosition)
-                .OrderBy(tile => tile.x).ThenBy(tile => tile.y)
-                .Select(tile => tile.x + "," + tile.y).ToArray();
         }
     }
 }

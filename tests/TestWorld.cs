@@ -1,10 +1,7 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using OpenWorldExplorer.Example;
-using Unity.Collections;
-using Unity.Entities;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -45,25 +42,12 @@ namespace OpenWorldExplorer.Tests
             Runner.RunUntilIdle();
         }
 
-        public static ILookup<string, Entity> EntitiesByTile()
-        {
-            EntityManager manager = World.Active.EntityManager;
-            NativeArray<Entity> entities = manager.GetAllEntities(Allocator.Temp);
-            Entity[] all = Enumerable.Range(0, entities.Length).Select(i => entities[i]).ToArray();
-            entities.Dispose();
-            return all.ToLookup(entity =>
-            {
-                LocationPositionComponent tile = manager.GetSharedComponentData<LocationPositionComponent>(entity);
-                return tile.u + "," + tile.v;
-            });
-        }
-
         /// <summary>
         /// The tiles that hold entities, as "u,v" in order.
         /// </summary>
         public static string[] Tiles()
         {
-            return EntitiesByTile().Select(tile => tile.Key).OrderBy(tile => tile, StringComparer.Ordinal).ToArray();
+            return Program.EntitiesByTile().Select(tile => tile.Key).OrderBy(tile => tile, StringComparer.Ordinal).ToArray();
         }
 
         public static string Hud(string token)
