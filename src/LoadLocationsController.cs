@@ -443,8 +443,8 @@ namespace OpenWorldExplorer
                 }
                 else
                 {
-                    // A missing navmesh bundle only logs; isFail stays unchanged and navmesh stays
-                    // unset.
+                    // A missing navmesh bundle fails the initial loading, as an invalid hash does.
+                    loadedData.isFail = true;
                     OWEHelpers.Log("Navmesh bundle " + link + " has invalid bundle.");
                 }
             }

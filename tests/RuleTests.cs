@@ -13,13 +13,19 @@ namespace OpenWorldExplorer.Tests
         [InlineData("locations/world ", "Hash for locations/world invalid.")]
         [InlineData("navmesh/world ", "Navmesh data has invalid hash.")]
         [InlineData("", "Manifest asset is null.")]
-        public void AStartBundleMissingFromTheManifestIsLoggedAndNothingStreams(string droppedLine, string message)
+        [InlineData("navmesh/world", "Navmesh bundle navmesh/world has invalid bundle.")]
+        public void AMissingStartBundleIsLoggedAndNothingStreams(string droppedLine, string message)
         {
             string root = TestWorld.CopySample();
             string manifest = Path.Combine(root, "bundles", "AssetBundleManifest");
-            if (droppedLine.Length > 0)
+            // A manifest line ends with a space; with none, the bundle's folder is dropped instead.
+            if (droppedLine.EndsWith(" "))
             {
                 File.WriteAllLines(manifest, File.ReadAllLines(manifest).Where(line => !line.StartsWith(droppedLine)));
+            }
+            else if (droppedLine.Length > 0)
+            {
+                Directory.Delete(Path.Combine(root, droppedLine), true);
             }
             else
             {
