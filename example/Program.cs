@@ -34,10 +34,9 @@ namespace OpenWorldExplorer.Example
             Console.WriteLine("Start menu: overlay alpha " + Format(Scenes.overlay.color.a) +
                               ", clicks pass through: " + !Scenes.overlay.raycastTarget);
 
-            UnityEngine.UI.Image overlay = Scenes.overlay;
             Scenes.playButton.onClick.Invoke();
             Runner.RunUntilIdle();
-            Console.WriteLine("Play: overlay alpha " + Format(overlay.color.a) + ", game scene started");
+            Console.WriteLine("Play: overlay alpha " + Format(Scenes.overlay.color.a) + ", game scene started");
             PrintGameScene();
 
             foreach (string position in rest.Where(IsPosition))

@@ -228,9 +228,11 @@ namespace UnityEngine
 
     public static class Application
     {
+        /// <summary>
+        /// There is no player window to close here: the code kills the process right after.
+        /// </summary>
         public static void Quit()
         {
-            Runner.isQuitting = true;
         }
     }
 
@@ -253,8 +255,6 @@ namespace UnityEngine
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
         internal static Action pendingScene;
         internal static AsyncOperation pendingOperation;
-
-        public static bool isQuitting { get; internal set; }
 
         public static bool isIdle
         {
@@ -295,9 +295,9 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Runs frames until no coroutine runs and no scene waits to load; returns the frame count.
+        /// Runs frames until no coroutine runs and no scene waits to load.
         /// </summary>
-        public static int RunUntilIdle(int maxFrames = 10000)
+        public static void RunUntilIdle(int maxFrames = 10000)
         {
             int frames = 0;
             do
@@ -306,7 +306,6 @@ namespace UnityEngine
                 frames++;
             }
             while (!isIdle && frames < maxFrames);
-            return frames;
         }
 
         internal static void LoadScene(Action setUp)
