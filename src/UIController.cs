@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
-#pragma warning disable CS0168
-
 namespace OpenWorldExplorer
 {
     /// <summary>
