@@ -375,7 +375,7 @@ namespace OpenWorldExplorer
                 if (!loaderData.isFail)
                 {
                     loaderData.startPositions = new List<Vector3>();
-                    bool spFlag = false;
+                    bool hasStartPosition = false;
 
                     if (startPositionsNode != null)
                     {
@@ -392,7 +392,7 @@ namespace OpenWorldExplorer
 
                                     if (posXAttribute != null && posYAttribute != null && posZAttribute != null)
                                     {
-                                        spFlag = true;
+                                        hasStartPosition = true;
                                         Vector3 startPosition = new Vector3((float)Convert.ToDouble(posXAttribute.Value,
                                                                         System.Globalization.CultureInfo.InvariantCulture),
                                                                         (float)Convert.ToDouble(posYAttribute.Value, System.Globalization.CultureInfo.InvariantCulture),
@@ -407,7 +407,7 @@ namespace OpenWorldExplorer
 
                     // With no usable start position a single origin point is added, so
                     // startPositions is never empty on success.
-                    if (!spFlag)
+                    if (!hasStartPosition)
                         loaderData.startPositions.Add(new Vector3(0.0f, 0.0f, 0.0f));
                 }
             }
@@ -750,9 +750,9 @@ namespace OpenWorldExplorer
                         XmlNode linkNode = minimapAttributes.GetNamedItem("link");
                         if (nameNode != null && linkNode != null)
                         {
-                            string rName = nameNode.Value;
-                            string rLink = linkNode.Value;
-                            yield return monobeh.StartCoroutine(LoadMinimap(_u, _v, rName, rLink, locationBundlesNames));
+                            string minimapName = nameNode.Value;
+                            string minimapLink = linkNode.Value;
+                            yield return monobeh.StartCoroutine(LoadMinimap(_u, _v, minimapName, minimapLink, locationBundlesNames));
                         }
                     }
                 }
